@@ -237,10 +237,9 @@ namespace VALBELIA.Updater
         {
             string version = "";
 
-            // Existence is checked under bakPath, while the text is read from the startup folder.
             if (File.Exists(bakPath + "\\update.txt"))
             {
-                return File.ReadAllText(Application.StartupPath + "\\update.txt");
+                return File.ReadAllText(bakPath + "\\update.txt");
             }
 
             return version;
