@@ -94,11 +94,13 @@ namespace VALBELIA.Updater
         // *********************************************************
         public void SaveAppSettingFile()
         {
+            XmlTextWriter xmlWriter = null;
+
             try
             {
                 // FileMode.Create truncates an existing file, so a failure partway through can
                 // leave it incomplete.
-                XmlTextWriter xmlWriter = new XmlTextWriter(new FileStream(appSettingFile, FileMode.Create), System.Text.Encoding.UTF8);
+                xmlWriter = new XmlTextWriter(new FileStream(appSettingFile, FileMode.Create), System.Text.Encoding.UTF8);
 
                 xmlWriter.Formatting = Formatting.Indented;
 
@@ -120,6 +122,12 @@ namespace VALBELIA.Updater
             catch (Exception ex)
             {
                 MessageBox.Show(ex.ToString());
+            }
+            finally
+            {
+                // After a failure above the writer is still open; closing it releases the file.
+                if (xmlWriter != null)
+                    xmlWriter.Close();
             }
         }
 
