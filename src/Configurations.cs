@@ -22,7 +22,7 @@ namespace VALBELIA.Updater
             appSettingFile = Application.StartupPath + "\\updater_setting.config";
             // Ends with a backslash, so callers append names directly. Adding "\\" as well gives a
             // doubled separator, which Windows path handling tolerates.
-            bakPath = @Application.StartupPath + "\\bak_App\\";
+            bakPath = Application.StartupPath + "\\bak_App\\";
 
             fileName = "";
             remotePath = "";
